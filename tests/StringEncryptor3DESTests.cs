@@ -13,25 +13,26 @@ namespace Midebex.Enterprise.Encryption.Tests
 	///</summary>
 	public class StringEncryptor3DESTests
 	{
-		// a fresh folder name a test, so that runs don't meet
-		private static IProtect NewEncryptor(string folder, string applicationName, bool createKeyFileIfNotPresent = true)
+		// a fresh folder name for each test, so that runs don't meet
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+		private IProtect NewEncryptor(string applicationName, bool createKeyFileIfNotPresent = true)
 		{
 			IProtect protect = new StringEncryptor3DES(applicationName, createKeyFileIfNotPresent);
-			protect.KeyfileDirectory = folder;
+			protect.KeyfileDirectory = _folder;
 			return protect;
 		}
 
 		[Fact]
 		public void EncryptCreatesKeyFileThatAnotherInstanceDecryptsWith()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-			IProtect first = NewEncryptor(folder, "Orders");
+			IProtect first = NewEncryptor("Orders");
 			string[] values = { "Server=db;Database=Orders", "", "p@ss word" };
 			string[] encrypted = Array.ConvertAll(values, first.Encrypt);
 
 			Assert.True(File.Exists(first.KeyfileName));
 			Assert.NotEqual(values[0], encrypted[0]);
-			IProtect second = NewEncryptor(folder, "Orders", false);
+			IProtect second = NewEncryptor("Orders", false);
 			Assert.Equal(values, Array.ConvertAll(encrypted, second.Decrypt));
 			File.Delete(first.KeyfileName);
 		}
@@ -39,13 +40,12 @@ namespace Midebex.Enterprise.Encryption.Tests
 		[Fact]
 		public void MissingOrBadKeyFileIsRefused()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-			IProtect missing = NewEncryptor(folder, "Missing", false);
+			IProtect missing = NewEncryptor("Missing", false);
 			Assert.Throws<FileNotFoundException>(() => missing.Encrypt("x"));
 			Assert.False(File.Exists(missing.KeyfileName));
 
 			StringEncryptor3DES generator = new StringEncryptor3DES("Generator");
-			generator.KeyfileDirectory = folder;
+			generator.KeyfileDirectory = _folder;
 			generator.GenerateKeyFile(generator.KeyfileName);
 			byte[] key = File.ReadAllBytes(generator.KeyfileName);
 			File.Delete(generator.KeyfileName);
@@ -62,7 +62,7 @@ namespace Midebex.Enterprise.Encryption.Tests
 			};
 			foreach ((byte[] keyFile, string message) in cases)
 			{
-				IProtect protect = NewEncryptor(folder, "Bad", false);
+				IProtect protect = NewEncryptor("Bad", false);
 				File.WriteAllBytes(protect.KeyfileName, keyFile);
 				Assert.Equal(message, Assert.Throws<Exception>(() => protect.Encrypt("x")).Message);
 				File.Delete(protect.KeyfileName);
@@ -72,14 +72,13 @@ namespace Midebex.Enterprise.Encryption.Tests
 		[Fact]
 		public void EnterpriseKeyIsKeptInMemoryAndExportedAsKeySet()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 			StringEncryptor3DES enterprise = new StringEncryptor3DES("enterpriseKEYVALUE");
-			enterprise.KeyfileDirectory = folder;
+			enterprise.KeyfileDirectory = _folder;
 			string encrypted = enterprise.Encrypt("Server=db;Database=Enterprise");
 
 			Assert.Equal("Server=db;Database=Enterprise", enterprise.Decrypt(encrypted));
 			Assert.False(File.Exists(enterprise.KeyfileName));
-			IProtect other = NewEncryptor(folder, "Other", false);
+			IProtect other = NewEncryptor("Other", false);
 			File.WriteAllBytes(other.KeyfileName, Convert.FromBase64String(enterprise.KeySet));
 			Assert.Equal("Server=db;Database=Enterprise", other.Decrypt(encrypted));
 			File.Delete(other.KeyfileName);
@@ -88,13 +87,12 @@ namespace Midebex.Enterprise.Encryption.Tests
 		[Fact]
 		public void GeneratedKeyFileIsLoadedByLaterInstance()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 			StringEncryptor3DES generator = new StringEncryptor3DES("Generated");
-			generator.KeyfileDirectory = folder;
+			generator.KeyfileDirectory = _folder;
 			generator.GenerateKeyFile(generator.KeyfileName);
 			string encrypted = generator.Encrypt("secret");
 
-			IProtect later = NewEncryptor(folder, "Generated", false);
+			IProtect later = NewEncryptor("Generated", false);
 			Assert.Equal("secret", later.Decrypt(encrypted));
 			File.Delete(later.KeyfileName);
 		}
