@@ -15,7 +15,7 @@ namespace Midebex.Enterprise.Encryption.Tests
 	///</summary>
 	public class HostTests : IDisposable
 	{
-		// the key that App.config's values are encrypted under, as a KeySet
+		// the key that testhost.dll.config's values are encrypted under, as a KeySet
 		private const string KEYSET = "M0QQAEyJb0Ka50utbuwEQHT8r9xqNu5c3mVrqPjwjSQUwNkEAAAAAgAAAN6fhfP97Yj1tzf3RUqpn3J8H4XO";
 		private const string APPLICATION_NAME = "ConfigDataTests";
 		private readonly string _keyfileName = new StringEncryptor3DES(APPLICATION_NAME).KeyfileName;
