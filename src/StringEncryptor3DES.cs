@@ -355,7 +355,7 @@ namespace Midebex.Enterprise.Encryption
 			Stream dec=new CryptoStream(fromBase64, _cryptoWrapper.Decryptor, CryptoStreamMode.Read);
 
 			//Instantiates a text reader and returns the decrypted string
-			return new StreamReader(dec, Encoding.ASCII).ReadToEnd();
+			return new StreamReader(dec, Encoding.UTF8).ReadToEnd();
 		}
 
 		///<summary>
@@ -368,8 +368,8 @@ namespace Midebex.Enterprise.Encryption
 			Init();
 
 			//Converts the string to encrypt into byte array
-			byte[] buff=new byte[Encoding.ASCII.GetByteCount(valueToEncrypt)];
-			Encoding.ASCII.GetBytes(valueToEncrypt, 0, valueToEncrypt.Length, buff, 0);
+			byte[] buff=new byte[Encoding.UTF8.GetByteCount(valueToEncrypt)];
+			Encoding.UTF8.GetBytes(valueToEncrypt, 0, valueToEncrypt.Length, buff, 0);
 
 			//Instantiates the source stream
 			Stream src=new MemoryStream(buff);
@@ -447,8 +447,14 @@ namespace Midebex.Enterprise.Encryption
 					{
 						//If keyfile exists load the TripleDES provider from the keyfile
 						Stream srcKey = System.IO.File.OpenRead(KeyfileName);
-						_cryptoWrapper = new TripleDESWrapper(srcKey);
-						srcKey.Close();
+						try
+						{
+							_cryptoWrapper = new TripleDESWrapper(srcKey);
+						}
+						finally
+						{
+							srcKey.Close();
+						}
 					}
 					else	//generate the keyfile if specified at instantiation
 					{
@@ -472,6 +478,8 @@ namespace Midebex.Enterprise.Encryption
 		public void GenerateKeyFile(string keyFn)
 		{
 			_cryptoWrapper = new TripleDESWrapper(PADDING_MODE, CIPHER_MODE);
+			//create the keyfile directory on first use
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(keyFn)));
 			Stream destKey = System.IO.File.OpenWrite(keyFn);
 			_cryptoWrapper.ExportKeyset(destKey);
 			destKey.Close();

@@ -110,8 +110,7 @@ namespace Midebex.Enterprise.Encryption
 				_exceptionManagementDataSourceName = iProtect.Decrypt(ndExceptionManagementDSN.Value.ToString());
 
 			//Error out if there are unknown attributeds.
-			if (ndDataSourceName != null && ndUserId != null && ndUserPassword != null 
-				&& ndWebStateDSN != null && ndExceptionManagementDSN != null && section.Attributes.Count != 0)
+			if (section != null && section.Attributes.Count != 0)
 			{
 				StringBuilder unrecognized = new StringBuilder();
 				unrecognized.Append("Unrecognized attribute in config section <");

@@ -27,14 +27,16 @@ namespace Midebex.Enterprise.Encryption.Tests
 		public void EncryptCreatesKeyFileThatAnotherInstanceDecryptsWith()
 		{
 			IProtect first = NewEncryptor("Orders");
+			first.KeyfileDirectory = Path.Combine(_folder, "KeyFile");	// a folder not made yet
 			string[] values = { "Server=db;Database=Orders", "", "p@ss word" };
 			string[] encrypted = Array.ConvertAll(values, first.Encrypt);
 
 			Assert.True(File.Exists(first.KeyfileName));
 			Assert.NotEqual(values[0], encrypted[0]);
 			IProtect second = NewEncryptor("Orders", false);
+			second.KeyfileDirectory = first.KeyfileDirectory;
 			Assert.Equal(values, Array.ConvertAll(encrypted, second.Decrypt));
-			File.Delete(first.KeyfileName);
+			Directory.Delete(_folder, true);
 		}
 
 		[Fact]
