@@ -80,7 +80,7 @@ namespace Midebex.Enterprise.Encryption
 				if(strRoot[strRoot.Length -1 ]=='\\')
 					strRoot=strRoot.Substring(0,strRoot.Length -1);
 				//Call the GetDriveType() API to find the type of the disk.
-				iRetVal=GetDriveType(strRoot.ToString());  
+				iRetVal=GetDriveType(strRoot);  
 			}
 			catch 
 			{
@@ -300,7 +300,7 @@ namespace Midebex.Enterprise.Encryption
 
 		static StringEncryptor3DES()
 		{
-			DEFAULT_KEYFILE_DIRECTORY=System.IO.Path.GetTempPath().ToString();
+			DEFAULT_KEYFILE_DIRECTORY=System.IO.Path.GetTempPath();
 		}
 		///<summary>
 		/// Constructor instantiates IProtect interface of type TripleDES

@@ -80,7 +80,7 @@ namespace Midebex.Enterprise.Encryption
 			//If the config file has an appname defined, use it.  Otherwise, use current
 			//process name.
 			if (ndAppName != null && ndAppName.Value.Length > 0)
-				strAppName = ndAppName.Value.ToString();
+				strAppName = ndAppName.Value;
 			else
 				strAppName = GetApplicationName();
 
@@ -91,23 +91,23 @@ namespace Midebex.Enterprise.Encryption
 
 			//Datasource value
 			if (ndDataSourceName != null && ndDataSourceName.Value.Length > 0)
-				_dataSourceName = iProtect.Decrypt(ndDataSourceName.Value.ToString());
+				_dataSourceName = iProtect.Decrypt(ndDataSourceName.Value);
 
 			//User Id value
 			if (ndUserId != null && ndUserId.Value.Length > 0)
-				_basicAuthUserName = iProtect.Decrypt(ndUserId.Value.ToString());
+				_basicAuthUserName = iProtect.Decrypt(ndUserId.Value);
 
 			//Password value
 			if (ndUserPassword != null && ndUserPassword.Value.Length >0)
-				_basicAuthPassword =iProtect.Decrypt(ndUserPassword.Value.ToString());
+				_basicAuthPassword =iProtect.Decrypt(ndUserPassword.Value);
 			
 			//WebStateDSN value
 			if (ndWebStateDSN != null && ndWebStateDSN.Value.Length >0)
-				_webStateDataSourceName = iProtect.Decrypt(ndWebStateDSN.Value.ToString());
+				_webStateDataSourceName = iProtect.Decrypt(ndWebStateDSN.Value);
 
 			//ExceptionManagementDSN value
 			if (ndExceptionManagementDSN != null && ndExceptionManagementDSN.Value.Length >0)
-				_exceptionManagementDataSourceName = iProtect.Decrypt(ndExceptionManagementDSN.Value.ToString());
+				_exceptionManagementDataSourceName = iProtect.Decrypt(ndExceptionManagementDSN.Value);
 
 			//Error out if there are unknown attributeds.
 			if (section != null && section.Attributes.Count != 0)
@@ -135,7 +135,7 @@ namespace Midebex.Enterprise.Encryption
 			try
 			{
 				//Get the full call path
-				strFullSourceName=AppDomain.CurrentDomain.FriendlyName.ToString();
+				strFullSourceName=AppDomain.CurrentDomain.FriendlyName;
 
 				//If the following setting, ".appPath", exists, then the caller must be an asp.net 
 				//application.  The application name will then be part of the full source name
