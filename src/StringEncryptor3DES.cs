@@ -391,7 +391,6 @@ namespace Midebex.Enterprise.Encryption
 		private string GetKeyFileDirectory()
 		{
 			string[] arrKeyFileDriveLetter={PRIMARY_KEYFILE_DRIVE_LETTER,SECONDARY_KEYFILE_DRIVE_LETTER};
-			string[] arrKeyFileDrive = arrKeyFileDriveLetter;
 
 			StringBuilder sbKeyFileDirectory = new StringBuilder();
 
@@ -406,9 +405,9 @@ namespace Midebex.Enterprise.Encryption
 				string keyFileDriveLetter=string.Empty;
 
 				//Loop through the list of drive letters for keyfiles
-				for (int iKeyFileDrive=0; iKeyFileDrive < arrKeyFileDrive.Length; iKeyFileDrive++)
+				for (int iKeyFileDrive=0; iKeyFileDrive < arrKeyFileDriveLetter.Length; iKeyFileDrive++)
 				{
-					keyFileDriveLetter=arrKeyFileDrive[iKeyFileDrive];
+					keyFileDriveLetter=arrKeyFileDriveLetter[iKeyFileDrive];
 
 					//Check the drive type of the KeyFile drive
 					//if greater than zero and of type Fixed select the drive
