@@ -465,7 +465,7 @@ namespace Midebex.Enterprise.Encryption
 				}
 				else //bypass keyfile by the value of "EnterpriseKeyValue" in applicationName
 				{
-					_cryptoWrapper = new TripleDESWrapper(PaddingMode.PKCS7, CipherMode.CFB);
+					_cryptoWrapper = new TripleDESWrapper(PADDING_MODE, CIPHER_MODE);
 					_keySet = _cryptoWrapper.KeySet;
 				}
 			}
